@@ -1,0 +1,9 @@
+namespace FenleLio.SecureConnect.Application.Common.Enums
+{
+    public enum CommandId
+    {
+        EstablishRdpConnection,
+        PerformUpdate,
+        ReportLogToServer
+    }
+}

@@ -1,0 +1,7 @@
+namespace FenleLio.SecureConnect.Application.Services.Interfaces
+{
+    public interface IRdpPortStatusProvider
+    {
+        bool RdpPortIsOpen(string ipAddress);
+    }
+}

@@ -1,0 +1,7 @@
+namespace FenleLio.SecureConnect.CloudService.CommandsProcessing.Rdp
+{
+    public interface IRdpRequestProcessingService
+    {
+        void Process(RdpRequestDto request);
+    }
+}

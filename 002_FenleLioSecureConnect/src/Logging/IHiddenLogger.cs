@@ -1,0 +1,10 @@
+using System;
+
+namespace FenleLio.SecureConnect.Logging
+{
+    public interface IHiddenLogger
+    {
+        void LogMessage(string message);
+        void LogError(Exception exc);
+    }
+}

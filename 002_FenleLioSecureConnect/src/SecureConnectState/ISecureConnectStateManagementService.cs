@@ -1,0 +1,9 @@
+namespace FenleLio.SecureConnect.SecureConnectState
+{
+    public interface ISecureConnectStateManagementService
+    {
+        bool SecureConnectIsActive();
+        void SetInactive();
+        void SetActive();
+    }
+}
