@@ -34,7 +34,7 @@ namespace FenleLio.SecureConnect.Services
                 return message;
             }
 
-            return message.Substring(0, firstQuotationPosition + passwordPropertyClosingQuotationPosition) + "\"xxxxxxx\"" + message.Substring(secondQuotationPosition + passwordPropertyClosingQuotationPosition);
+            return message.Substring(0, firstQuotationPosition + passwordPropertyClosingQuotationPosition) + "\"xxxxxxx\"" + message.Substring(secondQuotationPosition + 1 + passwordPropertyClosingQuotationPosition);
         }
     }
 
