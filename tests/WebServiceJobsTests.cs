@@ -66,6 +66,7 @@ namespace FenleLio.SecureConnect.Tests
                     var relay = webService.RelayAddress.Split(':');
                     using (var viewer = new TcpClient(relay[0], int.Parse(relay[1])))
                     {
+                        viewer.ReceiveTimeout = 30000;
                         var toViewer = new StreamWriter(viewer.GetStream()) { AutoFlush = true };
                         var fromViewer = new StreamReader(viewer.GetStream());
                         toViewer.WriteLine("hc-1");
@@ -75,6 +76,7 @@ namespace FenleLio.SecureConnect.Tests
                         Assert.True(accepting.Wait(TimeSpan.FromSeconds(30)));
                         using (var rdpSession = accepting.Result)
                         {
+                            rdpSession.ReceiveTimeout = 30000;
                             var toRdp = new StreamWriter(rdpSession.GetStream()) { AutoFlush = true };
                             var fromRdp = new StreamReader(rdpSession.GetStream());
                             toViewer.WriteLine("from viewer");
