@@ -42,7 +42,10 @@ namespace FenleLio.SecureConnect.Tests
             {
                 agent.WaitForLog("Web service access denied. Reason: The activation code is not valid.");
                 agent.WaitForLog("Restarting Secure Connect...", 90);
+                AgentProcess.WaitFor(() => agent.Log.Substring(agent.Log.IndexOf("Restarting Secure Connect...")), "Web service access denied.", 30);
                 Assert.DoesNotContain("Secure Connect configuration completed", agent.Log);
+                // Replacing the denied connection is no disruption, and nothing tries to restart it.
+                Assert.DoesNotContain("Web service connection to FenleLio disrupted", agent.Log);
             }
         }
 

@@ -113,7 +113,9 @@ namespace FenleLio.SecureConnect.Application.Services.RdpConnection
                 try
                 {
                     // Any error while stopping or disposing is swallowed so a broken old
-                    // connection cannot block building a new one.
+                    // connection cannot block building a new one. Its Closed handler is removed first, so
+                    // stopping it does not restart the shared connection.
+                    _hubConnection.Closed -= WebServiceConnection_Closed;
                     _hubConnection.StopAsync().GetAwaiter().GetResult();
                     _hubConnection.DisposeAsync().GetAwaiter().GetResult();
                 }
@@ -164,8 +166,8 @@ namespace FenleLio.SecureConnect.Application.Services.RdpConnection
             {
                 try
                 {
-                    // This restarts the static connection, so a handler left over from a replaced
-                    // connection would restart the newer one.
+                    // This restarts the static connection; a replaced connection has lost this handler
+                    // before it is stopped, so only the current one restarts itself.
                     await _hubConnection.StartAsync();
                     _logger.Info($"Reestablished connection to FenleLio webservice.");
                     break;
