@@ -3,6 +3,8 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Microsoft.Win32;
 using Xunit;
 
@@ -46,6 +48,22 @@ namespace FenleLio.SecureConnect.Tests
                 Assert.DoesNotContain("Secure Connect configuration completed", agent.Log);
                 // Replacing the denied connection is no disruption, and nothing tries to restart it.
                 Assert.DoesNotContain("Web service connection to FenleLio disrupted", agent.Log);
+            }
+        }
+
+        [Fact]
+        public void AgentStartedBeforeTheWebServiceIsConfiguredOnceAfterTheWatchdogRestart()
+        {
+            var url = $"http://127.0.0.1:{WebServiceStandIn.FreePort()}";
+            using (var agent = new AgentProcess(url, ActivationCode))
+            {
+                agent.WaitForLog("| Error |");
+                using (new WebServiceStandIn(ActivationCode, url: url))
+                {
+                    agent.WaitForLog("Secure Connect configuration completed", 90);
+                    Thread.Sleep(3000);
+                    Assert.Single(Regex.Matches(agent.Log, "Secure Connect configuration completed"));
+                }
             }
         }
 

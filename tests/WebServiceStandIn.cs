@@ -16,9 +16,9 @@ namespace FenleLio.SecureConnect.Tests
         private readonly Process _process;
         private readonly StringBuilder _output = new StringBuilder();
 
-        public WebServiceStandIn(string activationCode, string builds = ".")
+        public WebServiceStandIn(string activationCode, string builds = ".", string url = null)
         {
-            Url = $"http://127.0.0.1:{FreePort()}";
+            Url = url ?? $"http://127.0.0.1:{FreePort()}";
             var relayPort = FreePort();
             RelayAddress = $"127.0.0.1:{relayPort}";
 
@@ -60,7 +60,7 @@ namespace FenleLio.SecureConnect.Tests
             }
         }
 
-        private static int FreePort()
+        public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -48,6 +48,7 @@ namespace FenleLio.SecureConnect.LifeCycle
             _logger.Info("Activation code: " + MaskActivationKey(_applicationContextDataManager.GetSecureConnectActivationKey()));
             _logger.Info("=====================================" + Environment.NewLine);
 
+            var mainExecutionCancellationToken = _mainExecutionTaskCancelationToken.Token;
             Task.Factory.StartNew(() =>
             {
                 try
@@ -55,7 +56,7 @@ namespace FenleLio.SecureConnect.LifeCycle
                     _scheduledTasksManager.StartLogSizeWatchingProcess();
                     StartInternalWatchdog();
                     EstablishConnectionWithWebService();
-                    WaitUntilActivated();
+                    WaitUntilActivated(mainExecutionCancellationToken);
                     _scheduledTasksManager.StartMachinesSynchronizationTask();
                     _scheduledTasksManager.StartPingingTask();
                     _logger.Info("Secure Connect configuration completed");
@@ -153,11 +154,12 @@ namespace FenleLio.SecureConnect.LifeCycle
             TaskScheduler.Default);
         }
 
-        private void WaitUntilActivated()
+        private void WaitUntilActivated(CancellationToken cancellationToken)
         {
             while (true)
             {
                 Thread.Sleep(TimeSpan.FromSeconds(1));
+                cancellationToken.ThrowIfCancellationRequested();
                 if (_secureConnectStateManagementService.SecureConnectIsActive())
                 {
                     break;
