@@ -133,11 +133,16 @@ namespace FenleLio.SecureConnect.LifeCycle
 
         private void StartInternalWatchdog()
         {
+            var watchdogCancellationToken = _watchdogTaskCancelationToken.Token;
             Task.Factory.StartNew(() =>
             {
                 while (true)
                 {
                     Thread.Sleep(TimeSpan.FromMinutes(1));
+                    if (watchdogCancellationToken.IsCancellationRequested)
+                    {
+                        break;
+                    }
                     if (!_secureConnectStateManagementService.SecureConnectIsActive())
                     {
                         {

@@ -15,6 +15,11 @@ namespace FenleLio.SecureConnect.Services
             int secondQuotationPosition = -1;
             for (int i = 0; i < text.Length; i++)
             {
+                if (firstQuotationPosition == -1 && text[i] != '\"' && !char.IsWhiteSpace(text[i]))
+                {
+                    break;
+                }
+
                 if (text[i] == '\"')
                 {
                     if (firstQuotationPosition == -1)

@@ -98,7 +98,7 @@ namespace FenleLio.SecureConnect.CloudService.CommandsProcessing.Update
                 WindowStyle = ProcessWindowStyle.Hidden,
                 CreateNoWindow = true,
                 UseShellExecute = false,
-                RedirectStandardOutput = true,
+                RedirectStandardOutput = false,
                 FileName = @"C:\Program Files\FenleLio\Secure Connect\FenleLio.SecureConnect.Autoupdater.exe"
             };
 
@@ -108,6 +108,7 @@ namespace FenleLio.SecureConnect.CloudService.CommandsProcessing.Update
             };
 
             process.Start();
+            process.Dispose();
         }
 
         private bool CheckFramework472VersionByReleaseKey(int releaseKey)
