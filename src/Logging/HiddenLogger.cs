@@ -28,13 +28,13 @@ namespace FenleLio.SecureConnect.Logging
         public void LogError(Exception exc)
         {
             var exceptionStackTrace = exc.StackTrace;
-            var exceptionMesssageTrace = string.Empty;
+            var exceptionMessageTrace = string.Empty;
             while (exc != null)
             {
-                exceptionMesssageTrace += exc.Message + Environment.NewLine;
+                exceptionMessageTrace += exc.Message + Environment.NewLine;
                 exc = exc.InnerException;
             }
-            WriteToFile(exceptionMesssageTrace + "Stack trace:" + exceptionStackTrace);
+            WriteToFile(exceptionMessageTrace + "Stack trace:" + exceptionStackTrace);
         }
 
         private void WriteToFile(string message)

@@ -5,7 +5,7 @@ namespace FenleLio.SecureConnect.Application.Services.RdpConnection.RelayTunnel
     /// <summary>
     /// Relays bytes both ways between the relay and the RDP host.
     /// </summary>
-    public class RdpRelayTunnel : TgRelayTunnelBase
+    public class RdpRelayTunnel : RelayTunnelBase
     {
         public void Open(IStreamWrapper relay, IStreamWrapper rdpHost)
         {

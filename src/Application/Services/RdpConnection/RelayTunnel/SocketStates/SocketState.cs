@@ -12,17 +12,17 @@ namespace FenleLio.SecureConnect.Application.Services.RdpConnection.RelayTunnel.
         public SocketState(IStreamWrapper source, IStreamWrapper destination)
         {
             SourceStream = source;
-            DestinatinStream = destination;
+            DestinationStream = destination;
         }
 
         public byte[] Buffer { get; } = new byte[8192];
         public IStreamWrapper SourceStream { get; }
-        public IStreamWrapper DestinatinStream { get; }
+        public IStreamWrapper DestinationStream { get; }
 
         public void Dispose()
         {
             SourceStream.Stream.Close();
-            DestinatinStream.Stream.Close();
+            DestinationStream.Stream.Close();
         }
     }
 }

@@ -10,7 +10,7 @@ namespace FenleLio.SecureConnect.Application.Services.RdpConnection
     /// Relays bytes one way from a source stream to a destination stream; a second Connect call
     /// with the streams swapped relays the other direction.
     /// </summary>
-    public abstract class TgRelayTunnelBase
+    public abstract class RelayTunnelBase
     {
         private IStreamWrapper _baseStream;
 
@@ -41,11 +41,11 @@ namespace FenleLio.SecureConnect.Application.Services.RdpConnection
                     // Both ends record activity on every chunk, so neither side looks idle while
                     // data flows only one way.
                     state.SourceStream.CaptureActivityEvent();
-                    state.DestinatinStream.CaptureActivityEvent();
+                    state.DestinationStream.CaptureActivityEvent();
 
                     // The write is synchronous and finishes before the next read reuses the same
                     // buffer, so data is never overwritten.
-                    state.DestinatinStream.Stream.Write(state.Buffer, 0, bytesRead);
+                    state.DestinationStream.Stream.Write(state.Buffer, 0, bytesRead);
                     state.SourceStream.Stream.BeginRead(state.Buffer, 0, state.Buffer.Length, OnDataReceive, state);
                 }
                 else
