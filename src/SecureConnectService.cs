@@ -40,12 +40,12 @@ namespace FenleLio.SecureConnect
             _lifeCycleService.Continue();
         }
 
-        public void OnPowerEvent(Topshelf.PowerEventArguments powerEvent)
+        public void OnPowerEvent(PowerEventArguments powerEvent)
         {
             _lifeCycleService.OnPowerEvent(powerEvent.EventCode.ToString());
         }
 
-        public void OnSessionChanged(Topshelf.SessionChangedArguments sessionChanged)
+        public void OnSessionChanged(SessionChangedArguments sessionChanged)
         {
             _lifeCycleService.OnSessionChanged(sessionChanged.ReasonCode.ToString());
         }

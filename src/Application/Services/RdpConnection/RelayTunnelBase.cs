@@ -1,7 +1,5 @@
 using System;
-using System.Net.Security;
 using FenleLio.SecureConnect.Application.Common.Helpers;
-using FenleLio.SecureConnect.Application.Services.RdpConnection;
 using FenleLio.SecureConnect.Application.Services.RdpConnection.RelayTunnel.SocketStates;
 
 namespace FenleLio.SecureConnect.Application.Services.RdpConnection
