@@ -11,8 +11,8 @@ namespace FenleLio.SecureConnect.LifeCycle
 {
     public class SecureConnectLifeCycleService : ISecureConnectLifeCycleService
     {
-        private CancellationTokenSource _mainExecutionTaskCancelationToken;
-        private CancellationTokenSource _watchdogTaskCancelationToken;
+        private CancellationTokenSource _mainExecutionCancellationTokenSource;
+        private CancellationTokenSource _watchdogCancellationTokenSource;
 
         private readonly ILoggingService _logger;
         private readonly ISecureConnectStateManagementService _secureConnectStateManagementService;
@@ -39,8 +39,8 @@ namespace FenleLio.SecureConnect.LifeCycle
         public void Start()
         {
             TryToRemoveAutoupdater();
-            _mainExecutionTaskCancelationToken = new CancellationTokenSource();
-            _watchdogTaskCancelationToken = new CancellationTokenSource();
+            _mainExecutionCancellationTokenSource = new CancellationTokenSource();
+            _watchdogCancellationTokenSource = new CancellationTokenSource();
 
             _logger.Info(@"=====================================");
             _logger.Info("Starting Secure Connect (" + _applicationContextDataManager.GetSecureConnectVersion() + ")");
@@ -48,7 +48,7 @@ namespace FenleLio.SecureConnect.LifeCycle
             _logger.Info("Activation code: " + MaskActivationKey(_applicationContextDataManager.GetSecureConnectActivationKey()));
             _logger.Info("=====================================" + Environment.NewLine);
 
-            var mainExecutionCancellationToken = _mainExecutionTaskCancelationToken.Token;
+            var mainExecutionCancellationToken = _mainExecutionCancellationTokenSource.Token;
             Task.Factory.StartNew(() =>
             {
                 try
@@ -67,7 +67,7 @@ namespace FenleLio.SecureConnect.LifeCycle
                     _logger.LogException(e);
                 }
             },
-            _mainExecutionTaskCancelationToken.Token,
+            _mainExecutionCancellationTokenSource.Token,
             TaskCreationOptions.LongRunning,
             TaskScheduler.Default);
         }
@@ -75,8 +75,8 @@ namespace FenleLio.SecureConnect.LifeCycle
         public void Stop()
         {
             _logger.Info("Secure Connect service stopped");
-            _mainExecutionTaskCancelationToken?.Cancel();
-            _watchdogTaskCancelationToken?.Cancel();
+            _mainExecutionCancellationTokenSource?.Cancel();
+            _watchdogCancellationTokenSource?.Cancel();
         }
 
         public void Shutdown()
@@ -133,7 +133,7 @@ namespace FenleLio.SecureConnect.LifeCycle
 
         private void StartInternalWatchdog()
         {
-            var watchdogCancellationToken = _watchdogTaskCancelationToken.Token;
+            var watchdogCancellationToken = _watchdogCancellationTokenSource.Token;
             Task.Factory.StartNew(() =>
             {
                 while (true)
@@ -154,7 +154,7 @@ namespace FenleLio.SecureConnect.LifeCycle
                     }
                 }
             },
-            _watchdogTaskCancelationToken.Token,
+            _watchdogCancellationTokenSource.Token,
             TaskCreationOptions.LongRunning,
             TaskScheduler.Default);
         }

@@ -45,14 +45,14 @@ namespace FenleLio.SecureConnect.Logging
             }
 
             var currentException = exc;
-            const int exceptionMessageLength = 750;
+            const int exceptionStackTraceLength = 750;
             while (currentException != null)
             {
                 var exceptionMessage = currentException?.Message ?? string.Empty;
                 var exceptionStackTrace = currentException?.StackTrace ?? string.Empty;
-                if (exceptionStackTrace.Length > exceptionMessageLength)
+                if (exceptionStackTrace.Length > exceptionStackTraceLength)
                 {
-                    exceptionStackTrace = exceptionStackTrace.Substring(0, exceptionMessageLength) + "...";
+                    exceptionStackTrace = exceptionStackTrace.Substring(0, exceptionStackTraceLength) + "...";
                 }
                 Submit(SensitiveDataMaskingService.MaskPasswordPropertyInJson(exceptionMessage), LogLevel.Error);
                 Submit(SensitiveDataMaskingService.MaskPasswordPropertyInJson(exceptionStackTrace), LogLevel.Error);
@@ -99,8 +99,8 @@ namespace FenleLio.SecureConnect.Logging
             {
                 Thread.Sleep(TimeSpan.FromSeconds(1));
 
-                var limit = File.ReadAllLines(_logFileName);
-                File.WriteAllLines(_logFileName, limit.Skip(limit.Length / 2));
+                var lines = File.ReadAllLines(_logFileName);
+                File.WriteAllLines(_logFileName, lines.Skip(lines.Length / 2));
             }
 
             Info("Log file intentionally purged to reduce storage space utilized");

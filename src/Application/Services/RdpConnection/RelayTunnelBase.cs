@@ -17,10 +17,10 @@ namespace FenleLio.SecureConnect.Application.Services.RdpConnection
             return _baseStream;
         }
 
-        protected void Connect (IStreamWrapper mainSocket, IStreamWrapper destination)
+        protected void Connect (IStreamWrapper source, IStreamWrapper destination)
         {
             // Only the most recent source stream passed to Connect is kept for GetBaseStream.
-            _baseStream = mainSocket;
+            _baseStream = source;
 
             SocketState state = new SocketState(_baseStream,destination);
 

@@ -148,7 +148,7 @@ namespace FenleLio.SecureConnect.Application.Services.RdpConnection
 
         #region Web Service Events
 
-        private void Ping(string o)
+        private void Ping(string _)
         {
             // Stored as UTC so callers comparing it with the current time must use UTC as well.
             _lastPingReceived = DateTime.UtcNow;
@@ -229,9 +229,9 @@ namespace FenleLio.SecureConnect.Application.Services.RdpConnection
             }
         }
 
-        private void WebServiceAccessDenied(string m)
+        private void WebServiceAccessDenied(string reason)
         {
-            _logger.Error($@"Web service access denied. Reason: {m}");
+            _logger.Error($@"Web service access denied. Reason: {reason}");
             // A denial only marks the agent inactive; the connection itself stays open.
             _secureConnectStateManagementService.SetInactive();
         }
