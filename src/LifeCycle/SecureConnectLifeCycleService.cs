@@ -145,11 +145,9 @@ namespace FenleLio.SecureConnect.LifeCycle
                     }
                     if (!_secureConnectStateManagementService.SecureConnectIsActive())
                     {
-                        {
-                            _logger.Info("Restarting Secure Connect...");
-                            Stop();
-                            Start();
-                        }
+                        _logger.Info("Restarting Secure Connect...");
+                        Stop();
+                        Start();
                         break;
                     }
                 }

@@ -48,8 +48,8 @@ namespace FenleLio.SecureConnect.Logging
             const int exceptionStackTraceLength = 750;
             while (currentException != null)
             {
-                var exceptionMessage = currentException?.Message ?? string.Empty;
-                var exceptionStackTrace = currentException?.StackTrace ?? string.Empty;
+                var exceptionMessage = currentException.Message ?? string.Empty;
+                var exceptionStackTrace = currentException.StackTrace ?? string.Empty;
                 if (exceptionStackTrace.Length > exceptionStackTraceLength)
                 {
                     exceptionStackTrace = exceptionStackTrace.Substring(0, exceptionStackTraceLength) + "...";
